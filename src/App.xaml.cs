@@ -1,0 +1,48 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Ink;
+using System.Windows.Media.Animation;
+using CameraView.LoginPageBehavours;
+using MacroscopLib;
+using MacroscopLib.MacroscopManagerFiles;
+using CameraViewTest1;
+
+namespace CameraView
+{
+    public partial class App : Application
+    {
+
+        public App()
+        {
+            this.Startup += this.Application_Startup;
+            this.UnhandledException += this.Application_UnhandledException;
+            this.Exit += OnExit;
+            InitializeComponent();
+        }
+
+        private void OnExit(object sender, EventArgs eventArgs)
+        {
+            if (ApplicationState.Macroscop != null)
+                ApplicationState.Macroscop.SendDeleteUserSession();
+        }
+
+        private void Application_Startup(object sender, StartupEventArgs e)
+        {
+            PlatformDependentCreator.Instance.RegisterInterfaceRealization(typeof(LoginPageOrganizationBehaviour), typeof(OrganizationColapsedBehavour));
+            this.RootVisual = new MainPage();
+        }
+
+        private void Application_UnhandledException(object sender, ApplicationUnhandledExceptionEventArgs e)
+        {
+            MacroscopLib.Utils.SLogger.LogException(e.ExceptionObject);
+
+            if (System.Diagnostics.Debugger.IsAttached)
+            {
+                e.Handled = true;
+                new ErrorWindow(e.ExceptionObject).Show();
+            }
+            e.Handled = true;
+        }
+    }
+}
