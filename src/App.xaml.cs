@@ -4,8 +4,8 @@ using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using CameraView.LoginPageBehavours;
-using MacroscopLib;
-using MacroscopLib.MacroscopManagerFiles;
+using BrirarelLib;
+using BrirarelLib.BrirarelManagerFiles;
 using CameraViewTest1;
 
 namespace CameraView
@@ -23,8 +23,8 @@ namespace CameraView
 
         private void OnExit(object sender, EventArgs eventArgs)
         {
-            if (ApplicationState.Macroscop != null)
-                ApplicationState.Macroscop.SendDeleteUserSession();
+            if (ApplicationState.Brirarel != null)
+                ApplicationState.Brirarel.SendDeleteUserSession();
         }
 
         private void Application_Startup(object sender, StartupEventArgs e)
@@ -35,7 +35,7 @@ namespace CameraView
 
         private void Application_UnhandledException(object sender, ApplicationUnhandledExceptionEventArgs e)
         {
-            MacroscopLib.Utils.SLogger.LogException(e.ExceptionObject);
+            BrirarelLib.Utils.SLogger.LogException(e.ExceptionObject);
 
             if (System.Diagnostics.Debugger.IsAttached)
             {

@@ -5,16 +5,16 @@ using System.IO.IsolatedStorage;
 using System.Windows;
 using System.Windows.Navigation;
 using CameraView.Grids;
-using MacroscopLib;
-using MacroscopLib.MacroscopManagerFiles;
-using MacroscopLib.Utils;
+using BrirarelLib;
+using BrirarelLib.BrirarelManagerFiles;
+using BrirarelLib.Utils;
 
 
 namespace CameraView
 {
     public static class ApplicationState
     {
-        public static MacroscopManager Macroscop;
+        public static BrirarelManager Brirarel;
         public static Guid SelectedChannelId;
         public static int SelectedChannelNumber = -1;
         public static NavigationService NavigationService;
@@ -143,7 +143,7 @@ namespace CameraView
             {
                 if (Settings == null) return false;
                 if (!Settings.Contains("sound")) return false;
-                if (Macroscop.ServerConfig.UserGroup.CanReceiveSound != true) return false;
+                if (Brirarel.ServerConfig.UserGroup.CanReceiveSound != true) return false;
 
                 bool result;
                 

@@ -12,7 +12,6 @@ using CameraView.Controls;
 using CameraView.Controls.ChannelSelection;
 using CameraView.Controls.TimeLine;
 using CameraView.Localization;
-using CameraView.Brirarel.ReconnectErrorRendering;
 using BrirarelLib;
 using BrirarelLib.ConfigObjects;
 using BrirarelLib.Stat;

@@ -37,7 +37,7 @@ namespace CameraView.Brirarel
                 // A saved type outside the default-allowed set falls back to the 24-cell layout.
                 var gridType = GridTypesHelper.GridTypesAllowedByDefault.Contains(ApplicationState.Grid1Config.GridType)
                     ? ApplicationState.Grid1Config.GridType
-                    : GridTypes.TwentyFourCells;
+                    : GridTypes.GridType24;
 
                 LoadGridFromConfig(gridType);
             }

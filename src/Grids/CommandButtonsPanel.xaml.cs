@@ -5,8 +5,7 @@ using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Browser;
-using CameraView.Utils;
-using MacroscopLib.Utils;
+using BrirarelLib.Utils;
 
 namespace CameraView.Grids
 {
@@ -32,8 +31,8 @@ namespace CameraView.Grids
             // The clock timer starts in the constructor and is never stopped, so it ticks for as
             // long as the panel lives.
             StartTimer();
-            if (ApplicationState.Macroscop != null)
-                ApplicationState.Macroscop.StartKeepAliveSessionTimer();
+            if (ApplicationState.Brirarel != null)
+                ApplicationState.Brirarel.StartKeepAliveSessionTimer();
         }
 
         private void LoadGridButtons()
@@ -64,7 +63,7 @@ namespace CameraView.Grids
                 lang = "?lang=" + HtmlPage.Document.QueryString["lang"];
             }
             var url = new Uri("index.html" + lang, UriKind.Relative);
-            ApplicationState.Macroscop.SendDeleteUserSession();
+            ApplicationState.Brirarel.SendDeleteUserSession();
             try
             {
                 HtmlPage.Window.Navigate(url);

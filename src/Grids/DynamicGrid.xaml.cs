@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using CameraView.Utils;
-using MacroscopLib.Utils;
+using BrirarelLib.Utils;
 
 namespace CameraView.Grids
 {

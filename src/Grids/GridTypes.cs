@@ -4,9 +4,8 @@ using System.Windows;
 using System.Windows.Controls;
 using CameraView.Controls.ChannelSelection;
 using CameraView.Brirarel;
-using MacroscopLib.ConfigObjects;
-using MacroscopLib.MacroscopManagerFiles;
-using MacroscopLib.Network;
+using BrirarelLib.ConfigObjects;
+using BrirarelLib.BrirarelManagerFiles;
 
 #endregion
 

@@ -78,7 +78,7 @@ namespace CameraView.Grids
             return "";
         }
 
-        public static int TypeCapacity(GridTypes type)
+        public static int TypeCapacity(this GridTypes type)
         {
             switch (type)
             {
@@ -223,7 +223,7 @@ namespace CameraView.Grids
 
         /// <summary>
         /// This is an insertion sort by capacity. Equal capacities keep enum order because the
-        /// insert goes after every entry that is not larger. GridType0 is left out.
+        /// insert goes after every entry that is not larger. GridTypeUnknown is left out.
         /// </summary>
         public static List<GridTypes> SortedGridTypes
         {
@@ -232,7 +232,7 @@ namespace CameraView.Grids
                 var result = new List<GridTypes>();
                 foreach (GridTypes gridType in Enum.GetValues(typeof(GridTypes)))
                 {
-                    if (gridType == GridTypes.GridType0)
+                    if (gridType == GridTypes.GridTypeUnknown)
                         continue;
                     int insertToIntex = 0;
                     for (int i = 0; i < result.Count; i++)

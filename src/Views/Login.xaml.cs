@@ -12,10 +12,9 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Navigation;
 using CameraView.Controls;
-using CameraView.Language;
-using MacroscopLib;
-using MacroscopLib.MacroscopManagerFiles;
-using MacroscopLib.Utils;
+using BrirarelLib;
+using BrirarelLib.BrirarelManagerFiles;
+using BrirarelLib.Utils;
 
 namespace CameraView.Views
 { 
@@ -99,8 +98,8 @@ namespace CameraView.Views
             if(string.IsNullOrEmpty(scheme) || scheme == "file")
                 scheme = "http";
 
-            var mgr = PlatformDependentCreator.Instance.GetMacroscopManager();
-            ApplicationState.Macroscop = mgr;
+            var mgr = PlatformDependentCreator.Instance.GetBrirarelManager();
+            ApplicationState.Brirarel = mgr;
             mgr.ConfigLoadedEvent += mgr_ConfigLoadedEvent;
             var hash = TbPassword.Password.Length > 0 ? Md5Hash(TbPassword.Password) : "";
             var login1 = login.Length > 0 ? login : TbUsername.Text;

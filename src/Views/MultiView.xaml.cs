@@ -4,8 +4,8 @@ using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using System.Windows.Navigation;
-using MacroscopLib;
-using MacroscopLib.Utils;
+using BrirarelLib;
+using BrirarelLib.Utils;
 
 
 namespace CameraView.Views
@@ -26,7 +26,7 @@ namespace CameraView.Views
         {    
             ApplicationState.NavigationService = NavigationService;
             
-            if (ApplicationState.Macroscop == null)
+            if (ApplicationState.Brirarel == null)
             {
                 var uri = new Uri("/Login", UriKind.Relative);
                 NavigationService.Navigate(uri);
@@ -35,7 +35,7 @@ namespace CameraView.Views
 
         protected override void OnNavigatedFrom(NavigationEventArgs e)
         {
-            if(ApplicationState.Macroscop == null)
+            if(ApplicationState.Brirarel == null)
             {
                 var uri = new Uri("/Login", UriKind.Relative);
                 NavigationService.Navigate(uri);

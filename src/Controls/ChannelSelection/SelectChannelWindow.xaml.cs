@@ -10,8 +10,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using CameraView.Brirarel;
-using MacroscopLib.ConfigObjects;
-using MacroscopLib.MacroscopManagerFiles;
+using BrirarelLib.ConfigObjects;
+using BrirarelLib.BrirarelManagerFiles;
 
 #endregion
 
@@ -118,7 +118,7 @@ namespace CameraView.Controls.ChannelSelection
 
         protected void LoadChannelsTreeView()
         {
-            var rootObject = ApplicationState.Macroscop.ServerConfig.RootSecObject;
+            var rootObject = ApplicationState.Brirarel.ServerConfig.RootSecObject;
             AddTreeViewItem(rootObject, TvRoot);
             TvRoot.Focus();
         }
@@ -156,7 +156,7 @@ namespace CameraView.Controls.ChannelSelection
                 // Copies the loop variable so the lambda captures a per-iteration value.
                 Guid id = guid;
                 var channel =
-                    ApplicationState.Macroscop.ServerConfig.AvailableChannels.FirstOrDefault(
+                    ApplicationState.Brirarel.ServerConfig.AvailableChannels.FirstOrDefault(
                         c => c.Id == id);
                 // Channel ids not found among the available channels get no row, and the row
                 // created for them is discarded.
@@ -253,7 +253,7 @@ namespace CameraView.Controls.ChannelSelection
             // while the window is closing.
             if (DialogResult != null) return;
             var tvItem = sender as TreeViewItem;
-            var macroscopManager = ApplicationState.Macroscop;
+            var macroscopManager = ApplicationState.Brirarel;
             if (tvItem == null || macroscopManager == null || !_tvItemToGuid.ContainsKey(tvItem)) return;
             // Detaches the preview from the queue of its old channel before switching, so that
             // channel no longer feeds this container.

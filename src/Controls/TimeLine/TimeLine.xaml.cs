@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
-using MacroscopLib;
+using BrirarelLib;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Shapes;
