@@ -166,7 +166,7 @@ namespace CameraView.Brirarel
 
             FrameChannel fc = _brirarel.GetFrameChannel(channelContainer.Description.Id);
             fc.AttachVideoArchiveQueue(
-                channelContainer.Description.Id,
+                channelContainer.Id,
                 channelContainer.GetVideoQueue(),
                 startTime,
                 speed, isForward, oneFrameOnly,

@@ -236,10 +236,11 @@ public class Server : IDisposable
             var interval = TimeSpan.FromSeconds(1.0 / fps);
             var next = DateTime.UtcNow;
             var lastInfo = DateTime.MinValue;
-            var lastSound = DateTime.UtcNow;
+            var lastSound = next;
             while (!_stop.IsCancellationRequested)
             {
-                var now = DateTime.UtcNow;
+                // Frames are stamped with their scheduled times, exactly 1/fps apart.
+                var now = next;
                 if (now - lastInfo > TimeSpan.FromSeconds(5)) { WriteRecord(output, StreamProtocol.InfoText, now, recState); lastInfo = now; }
                 WriteRecord(output, StreamProtocol.JpegFrame, now, _frame);
                 if (sound && now - lastSound >= TimeSpan.FromMilliseconds(100))

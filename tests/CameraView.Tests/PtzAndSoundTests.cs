@@ -1,0 +1,116 @@
+using BrirarelLib.BrirarelManagerFiles;
+using BrirarelLib.ConfigObjects;
+using BrirarelLib.PTZ;
+using BrirarelLib.Utils;
+using VideoServer;
+
+namespace CameraView.Tests;
+
+public class PtzAndSoundTests : IDisposable
+{
+    private readonly TestServer _server = new();
+    private readonly BrirarelManager _mgr;
+
+    public PtzAndSoundTests() => _mgr = _server.LogInRoot();
+
+    public void Dispose()
+    {
+        _mgr.SendDeleteUserSession();
+        _server.Dispose();
+    }
+
+    /// <summary>The requester as ChannelContainer hands it to PtzControl.SetPtzRequester.</summary>
+    private PtzRequester Requester(Guid channel)
+    {
+        var requester = _mgr.GetPtzRequester(channel);
+        var got = new ManualResetEventSlim();
+        requester.GotPtzCaps += (s, e) => got.Set();
+        // The answer may come before the handler is added; PtzControl then reads the abilities directly.
+        got.Wait(2000);
+        return requester;
+    }
+
+    [Fact]
+    public void AbilitiesAndPresetsOfAPtzChannel()
+    {
+        var ptz = Requester(TestServer.Parking);
+        var caps = ptz.PtzCapabilities;
+        Assert.True(caps.ZoomSupports && caps.ManualFocusSupports && caps.AutoFocusSupports && caps.MoveToSupports);
+        Assert.Equal(PanTiltDirection.Left | PanTiltDirection.Up | PanTiltDirection.Right | PanTiltDirection.Down, caps.SupportedMoveDirections);
+        Assert.True(caps.SupportedContiniousMoveDirections.HasFlag(PanTiltDirection.RightDown));
+        Assert.False(caps.SupportedContiniousMoveDirections.HasFlag(PanTiltDirection.Up));
+        Assert.Equal(new[] { "Gate", "Lot" }, ptz.Presets);
+    }
+
+    [Fact]
+    public void EachCommandChangesTheCameraAsAsked()
+    {
+        var ptz = Requester(TestServer.Parking);
+        PtzState State() => _server.Server.Ptz.GetValueOrDefault(TestServer.Parking) ?? new PtzState();
+        void Expect(Action command, Func<PtzState, bool> done)
+        {
+            command();
+            TestServer.WaitUntil(() => done(State()));
+        }
+
+        Expect(() => ptz.Move(10, -10), s => s.Tilt == 10 && s.Pan == -10 && s.Moving);
+        Expect(ptz.Stop, s => !s.Moving);
+        Expect(() => ptz.Zoom(1), s => s.Zoom == 1);
+        Expect(() => ptz.StartChangeFocus(-1), s => s.Focus == -1 && !s.AutoFocus);
+        Expect(ptz.SetAutoFocus, s => s.AutoFocus);
+        Expect(ptz.GoHome, s => s.Pan == 0 && s.Tilt == 0 && s.Zoom == 0);
+        Expect(() => ptz.GoToPreset(1), s => s.LastPreset == 1 && s.Pan == 45 && s.Tilt == -10);
+        // A click at three quarters across and a quarter down turns right and up.
+        Expect(() => ptz.MoveTo(0.75, 0.25), s => s.Pan == 60 && s.Tilt == 1.25);
+    }
+
+    [Fact]
+    public void ChannelWithoutPtzHasNoAbilities()
+    {
+        var ptz = Requester(TestServer.Entrance);
+        Assert.Null(ptz.PtzCapabilities);
+        Assert.Empty(ptz.Presets);
+        ptz.Move(10, 0);
+        Thread.Sleep(200);
+        Assert.False(_server.Server.Ptz.ContainsKey(TestServer.Entrance));
+    }
+
+    [Fact]
+    public void SoundReachesTheAttachedQueueUntilDetached()
+    {
+        // As ChannelContainerManager.StartCamera does for a full screen view with sound on.
+        var screen = Guid.NewGuid();
+        var fc = _mgr.GetFrameChannel(TestServer.Entrance);
+        var sound = new FrameQueue<SoundFrameInfo>(100);
+        fc.AttachVideoQueue(screen, new VideoSoundQueue(), new FrameQueue<string>(10), 640, 480, true, 10);
+        fc.AttachSoundQueue(screen, sound);
+        _mgr.UpdateCamerasWithDelay();
+        TestServer.WaitUntil(() => sound.Count >= 3);
+        var frame = sound.Dequeue();
+        Assert.True(frame.Frame.Length > 0 && frame.Frame.Length % 2 == 0);
+        Assert.Contains(Enumerable.Range(0, frame.Frame.Length / 2), i => BitConverter.ToInt16(frame.Frame, i * 2) > 1000);
+
+        // As ChannelContainer.SwitchSound turns it off.
+        fc.DetachSoundQueue(screen);
+        fc.ChangeId();
+        _mgr.UpdateCamerasWithDelay();
+        Thread.Sleep(200);
+        sound.Clear();
+        Thread.Sleep(300);
+        Assert.Equal(0, sound.Count);
+    }
+
+    [Fact]
+    public void ChannelWithoutSoundSendsNone()
+    {
+        var screen = Guid.NewGuid();
+        var fc = _mgr.GetFrameChannel(TestServer.Hall);
+        var video = new VideoSoundQueue();
+        var sound = new FrameQueue<SoundFrameInfo>(100);
+        fc.AttachVideoQueue(screen, video, new FrameQueue<string>(10), 640, 480, true, 10);
+        fc.AttachSoundQueue(screen, sound);
+        _mgr.UpdateCameras();
+        TestServer.WaitUntil(() => video.Count >= 10);
+        Assert.Equal(0, sound.Count);
+    }
+}
