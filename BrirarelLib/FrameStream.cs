@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Threading;
 using BrirarelLib.Utils;
 
 namespace BrirarelLib
@@ -12,6 +13,7 @@ namespace BrirarelLib
     {
         private readonly FrameChannel _channel;
         private volatile bool _stopped;
+        private bool _responded;
         private WebRequest _request;
 
         public readonly string Query;
@@ -42,7 +44,31 @@ namespace BrirarelLib
         {
             try
             {
-                using (var response = _request.EndGetResponse(result))
+                var response = _request.EndGetResponse(result);
+                lock (_request)
+                {
+                    if (_stopped)
+                    {
+                        response.Close();
+                        return;
+                    }
+                    _responded = true;
+                }
+                // The stream lasts as long as the screens watch it: it is read on a thread of its
+                // own rather than holding a thread of the pool.
+                new Thread(() => Read(response)) { IsBackground = true }.Start();
+            }
+            catch (Exception e)
+            {
+                if (!_stopped) SLogger.LogException(e);
+            }
+        }
+
+        private void Read(WebResponse response)
+        {
+            try
+            {
+                using (response)
                 using (var stream = response.GetResponseStream())
                 {
                     byte kind;
@@ -58,12 +84,21 @@ namespace BrirarelLib
             }
         }
 
+        /// <summary>
+        /// A stream whose answer has not come yet is closed as soon as it comes; one being read is
+        /// aborted, which ends the read.
+        /// </summary>
         public void Stop()
         {
-            _stopped = true;
             try
             {
-                if (_request != null) _request.Abort();
+                if (_request == null) return;
+                lock (_request)
+                {
+                    _stopped = true;
+                    if (!_responded) return;
+                }
+                _request.Abort();
             }
             catch (Exception e)
             {

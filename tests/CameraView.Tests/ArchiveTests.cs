@@ -60,7 +60,8 @@ public class ArchiveTests : IDisposable
         var (_, forward) = StartArchive(At(-150), 2, true, false);
         var (_, backward) = StartArchive(At(-150), 1, false, false);
         TestServer.WaitUntil(() => forward.Count > 0);
-        Thread.Sleep(1000);
+        // Less than the 50 frames a screen's queue holds.
+        Thread.Sleep(600);
         var ahead = TestServer.Drain(forward).Select(f => f.TimeStamp).ToList();
         var back = TestServer.Drain(backward).Select(f => f.TimeStamp).ToList();
         Assert.Equal(At(-150), ahead[0]);

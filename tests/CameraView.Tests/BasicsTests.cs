@@ -89,4 +89,27 @@ public class BasicsTests
         Assert.Throws<ArgumentException>(() =>
             PlatformDependentCreator.Instance.RegisterInterfaceRealization(typeof(System.IO.TextReader), typeof(System.IO.MemoryStream)));
     }
+
+    [Fact]
+    public void H264TimeStampsAreSimpleOrCorrectedAndQueuedOnceVideoStarted()
+    {
+        var t0 = new DateTime(2026, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+        var simple = new H264TimeStamps(true);
+        Assert.Equal(0, simple.GetSampleTime(t0, 1000));
+        Assert.Equal(TimeSpan.FromSeconds(5).Ticks, simple.GetSampleTime(t0.AddSeconds(5), 1040));
+
+        // Corrected times follow the clock when the camera jumps ahead, and never go back.
+        var corrected = new H264TimeStamps(false);
+        Assert.Equal(0, corrected.GetSampleTime(t0, 1000));
+        Assert.Equal(TimeSpan.FromMilliseconds(40).Ticks, corrected.GetSampleTime(t0.AddSeconds(5), 1040));
+        Assert.Equal(TimeSpan.FromMilliseconds(41).Ticks, corrected.GetSampleTime(t0.AddSeconds(-1), 1080));
+        Assert.Null(corrected.DequeueTimeStamp());
+
+        corrected.SetVideoStarted();
+        corrected.GetSampleTime(t0.AddSeconds(6), 1120);
+        corrected.GetSampleTime(t0.AddSeconds(7), 1160);
+        Assert.Equal(t0.AddSeconds(6), corrected.DequeueTimeStamp());
+        Assert.Equal(t0.AddSeconds(7), corrected.DequeueTimeStamp());
+        Assert.Null(corrected.DequeueTimeStamp());
+    }
 }

@@ -61,7 +61,11 @@ public sealed class TestServer : IDisposable
         return mgr;
     }
 
-    public static void WaitUntil(Func<bool> condition, int timeoutMs = 5000)
+    /// <summary>
+    /// Waits for a condition; a stream that the client has closed is seen by the server only after
+    /// the client's HTTP stack has stopped draining it, up to 2 s later.
+    /// </summary>
+    public static void WaitUntil(Func<bool> condition, int timeoutMs = 10000)
     {
         var until = DateTime.UtcNow.AddMilliseconds(timeoutMs);
         while (!condition())
