@@ -115,8 +115,6 @@ namespace CameraView.Controls
         }
     }
 
-    public delegate void RectangleDrawnEventhabdler(object sender, RectangleSrawnEventArgs args);
-
     public class RectangleSrawnEventArgs : EventArgs
     {
         public Point P1;
