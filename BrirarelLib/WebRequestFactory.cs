@@ -15,7 +15,13 @@ namespace BrirarelLib
         {
             if (!string.IsNullOrEmpty(RelayState))
                 url += (url.Contains("?") ? "&" : "?") + "RelayState=" + Uri.EscapeDataString(RelayState);
+#if SILVERLIGHT
+            // The browser's own stack knows only GET and POST and buffers whole answers; the
+            // password change sends PUT and the frame streams are read as they come.
+            return System.Net.Browser.WebRequestCreator.ClientHttp.Create(new Uri(url));
+#else
             return WebRequest.Create(new Uri(url));
+#endif
         }
     }
 }

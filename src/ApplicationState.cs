@@ -125,6 +125,8 @@ namespace CameraView
             {
                 ShowChannelDescription = ParseSettings("ShowChannelDescription", true);                
             }
+
+            LibState.EnableH264 = EnableH264;
         }
 
         static bool ParseSettings(string attrName, bool defaultValue)

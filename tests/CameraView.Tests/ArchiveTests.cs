@@ -5,19 +5,8 @@ using BrirarelLib.Utils;
 namespace CameraView.Tests;
 
 /// <summary>Archive as ChannelContainerManager.StartArchive and SetInitialArchiveBounds drive it.</summary>
-public class ArchiveTests : IDisposable
+public class ArchiveTests : LoggedInTests
 {
-    private readonly TestServer _server = new();
-    private readonly BrirarelManager _mgr;
-
-    public ArchiveTests() => _mgr = _server.LogInRoot();
-
-    public void Dispose()
-    {
-        _mgr.SendDeleteUserSession();
-        _server.Dispose();
-    }
-
     /// <summary>A time given in minutes from the server's start (its spans are set that way).</summary>
     private DateTime At(double minutes) => _server.Server.StartTime.AddMinutes(minutes);
 

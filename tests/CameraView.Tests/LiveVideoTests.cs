@@ -5,19 +5,8 @@ using BrirarelLib.Utils;
 namespace CameraView.Tests;
 
 /// <summary>Screens attached as ChannelContainerManager.StartCamera attaches a ChannelContainer.</summary>
-public class LiveVideoTests : IDisposable
+public class LiveVideoTests : LoggedInTests
 {
-    private readonly TestServer _server = new();
-    private readonly BrirarelManager _mgr;
-
-    public LiveVideoTests() => _mgr = _server.LogInRoot();
-
-    public void Dispose()
-    {
-        _mgr.SendDeleteUserSession();
-        _server.Dispose();
-    }
-
     private int OpenStreams(Guid channel) => _server.Server.OpenStreams.GetValueOrDefault(channel);
     private int LiveRequests(Guid channel) => _server.Server.LiveRequests.GetValueOrDefault(channel);
 

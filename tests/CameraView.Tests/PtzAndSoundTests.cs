@@ -6,19 +6,8 @@ using VideoServer;
 
 namespace CameraView.Tests;
 
-public class PtzAndSoundTests : IDisposable
+public class PtzAndSoundTests : LoggedInTests
 {
-    private readonly TestServer _server = new();
-    private readonly BrirarelManager _mgr;
-
-    public PtzAndSoundTests() => _mgr = _server.LogInRoot();
-
-    public void Dispose()
-    {
-        _mgr.SendDeleteUserSession();
-        _server.Dispose();
-    }
-
     /// <summary>The requester as ChannelContainer hands it to PtzControl.SetPtzRequester.</summary>
     private PtzRequester Requester(Guid channel)
     {

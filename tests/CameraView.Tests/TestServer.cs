@@ -84,3 +84,18 @@ public sealed class TestServer : IDisposable
 
     public void Dispose() => Server.Dispose();
 }
+
+/// <summary>Tests that run logged in as root on a server of their own.</summary>
+public abstract class LoggedInTests : IDisposable
+{
+    protected readonly TestServer _server = new();
+    protected readonly BrirarelManager _mgr;
+
+    protected LoggedInTests() => _mgr = _server.LogInRoot();
+
+    public void Dispose()
+    {
+        _mgr.SendDeleteUserSession();
+        _server.Dispose();
+    }
+}
