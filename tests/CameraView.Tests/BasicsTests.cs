@@ -112,4 +112,26 @@ public class BasicsTests
         Assert.Equal(t0.AddSeconds(7), corrected.DequeueTimeStamp());
         Assert.Null(corrected.DequeueTimeStamp());
     }
+
+    [Fact]
+    public void H264IsAskedForOnlyWhenOfferedAllowedAndNotGivenUp()
+    {
+        var channel = new BrirarelLib.ConfigObjects.ChannelDescription { IsH264Available = true };
+        try
+        {
+            Assert.True(channel.RequestH264());
+            // As ApplicationState.SaveSettings passes the settings' H.264 switch on.
+            LibState.EnableH264 = false;
+            Assert.False(channel.RequestH264());
+            LibState.EnableH264 = true;
+            // As ChannelContainer does when the H.264 displayer reports the stream unsupported.
+            channel.DisableH264 = true;
+            Assert.False(channel.RequestH264());
+            Assert.False(new BrirarelLib.ConfigObjects.ChannelDescription().RequestH264());
+        }
+        finally
+        {
+            LibState.EnableH264 = true;
+        }
+    }
 }
