@@ -12,10 +12,9 @@ namespace BrirarelLib.Sound
     /// Plays the sound frames put into its queue (16-bit mono PCM) in a MediaElement; while the
     /// queue is empty it plays silence, so the element keeps running.
     /// </summary>
-    public class BrirarelAudioMediaStreamSource : MediaStreamSource
+    public class BrirarelAudioMediaStreamSource : LiveMediaStreamSource
     {
         private const int SilenceMs = 20;
-        private static readonly Dictionary<MediaSampleAttributeKeys, string> NoAttributes = new Dictionary<MediaSampleAttributeKeys, string>();
 
         private readonly FrameQueue<SoundFrameInfo> _queue = new FrameQueue<SoundFrameInfo>(100);
         private MediaStreamDescription _audioDescription;
@@ -39,10 +38,7 @@ namespace BrirarelLib.Sound
             streamAttributes[MediaStreamAttributeKeys.CodecPrivateData] = waveFormat;
             _audioDescription = new MediaStreamDescription(MediaStreamType.Audio, streamAttributes);
 
-            var sourceAttributes = new Dictionary<MediaSourceAttributesKeys, string>();
-            sourceAttributes[MediaSourceAttributesKeys.Duration] = "0";
-            sourceAttributes[MediaSourceAttributesKeys.CanSeek] = "false";
-            ReportOpenMediaCompleted(sourceAttributes, new[] { _audioDescription });
+            ReportLiveMediaOpened(_audioDescription);
         }
 
         private static string Hex(int value, int bytes)
@@ -62,22 +58,9 @@ namespace BrirarelLib.Sound
             ReportGetSampleCompleted(new MediaStreamSample(_audioDescription, new MemoryStream(data), 0, data.Length, time, NoAttributes));
         }
 
-        protected override void SeekAsync(long seekToTime)
-        {
-            ReportSeekCompleted(seekToTime);
-        }
-
         protected override void CloseMedia()
         {
             _queue.Clear();
-        }
-
-        protected override void GetDiagnosticAsync(MediaStreamSourceDiagnosticKind diagnosticKind)
-        {
-        }
-
-        protected override void SwitchMediaStreamAsync(MediaStreamDescription mediaStreamDescription)
-        {
         }
     }
 }

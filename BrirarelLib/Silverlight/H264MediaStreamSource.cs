@@ -13,9 +13,8 @@ namespace BrirarelLib
     /// SetResolution was called; a sample asked for before a frame is there is reported when the
     /// frame comes.
     /// </summary>
-    public class H264MediaStreamSource : MediaStreamSource
+    public class H264MediaStreamSource : LiveMediaStreamSource
     {
-        private static readonly Dictionary<MediaSampleAttributeKeys, string> NoAttributes = new Dictionary<MediaSampleAttributeKeys, string>();
 
         private readonly H264TimeStamps _timeStamps;
         private readonly FrameQueue<FrameInfo> _frames = new FrameQueue<FrameInfo>(100);
@@ -83,10 +82,7 @@ namespace BrirarelLib
             streamAttributes[MediaStreamAttributeKeys.Height] = _height.ToString(CultureInfo.InvariantCulture);
             _videoDescription = new MediaStreamDescription(MediaStreamType.Video, streamAttributes);
 
-            var sourceAttributes = new Dictionary<MediaSourceAttributesKeys, string>();
-            sourceAttributes[MediaSourceAttributesKeys.Duration] = "0";
-            sourceAttributes[MediaSourceAttributesKeys.CanSeek] = "false";
-            ReportOpenMediaCompleted(sourceAttributes, new[] { _videoDescription });
+            ReportLiveMediaOpened(_videoDescription);
         }
 
         protected override void GetSampleAsync(MediaStreamType mediaStreamType)
@@ -108,22 +104,9 @@ namespace BrirarelLib
             ReportGetSampleCompleted(sample);
         }
 
-        protected override void SeekAsync(long seekToTime)
-        {
-            ReportSeekCompleted(seekToTime);
-        }
-
         protected override void CloseMedia()
         {
             _frames.Clear();
-        }
-
-        protected override void GetDiagnosticAsync(MediaStreamSourceDiagnosticKind diagnosticKind)
-        {
-        }
-
-        protected override void SwitchMediaStreamAsync(MediaStreamDescription mediaStreamDescription)
-        {
         }
     }
 }
