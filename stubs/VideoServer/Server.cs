@@ -1,7 +1,8 @@
 // Part of the video server replacement (stubs/VideoServer): stands in for the video-surveillance
 // server that the app and BrirarelLib talk to. It answers the requests of BrirarelLib's
 // StreamProtocol and the app's password change from its settings and the request: users and
-// sessions, channels and sites, recorded spans, PTZ state. Frames are the placeholder JPEG with
+// sessions, channels and sites, recorded spans, PTZ state; with a web folder, it serves the host
+// page and the app under /web/ as the real server does. Frames are the placeholder JPEG with
 // real time stamps at the asked rate; sound is a generated tone. No H.264 is offered.
 using System.Collections.Concurrent;
 using System.Globalization;
@@ -50,6 +51,8 @@ public class Server : IDisposable
     public ConcurrentDictionary<Guid, int> LiveRequests { get; } = new();
     public ConcurrentDictionary<Guid, int> OpenStreams { get; } = new();
     public List<string> RequestLog { get; } = new();
+    /// <summary>The folder whose files are served under /web/ (the host page and the app), if any.</summary>
+    public string WebFolder { get; init; }
 
     public Server(Settings settings, string prefix, byte[] placeholderJpeg)
     {
@@ -94,6 +97,7 @@ public class Server : IDisposable
             var path = request.Url.AbsolutePath;
             if (path == "/clientaccesspolicy.xml") { Answer(response, AccessPolicy, "text/xml"); return; }
             if (path == "/cloud/json/user" && request.HttpMethod == "PUT") { ChangePassword(request, response); return; }
+            if (path.StartsWith("/web/") && WebFolder != null) { ServeFile(path.Substring("/web/".Length), response); return; }
             if (path == StreamProtocol.ConfigPath) { Answer(response, LogIn(q).ToString(), "text/xml"); return; }
 
             var session = FindSession(q["session"]);
@@ -131,6 +135,22 @@ public class Server : IDisposable
         response.Close();
     }
 
+    private void ServeFile(string name, HttpListenerResponse response)
+    {
+        var file = Path.Combine(WebFolder, name);
+        if (name.Length == 0 || !File.Exists(file)) { response.StatusCode = 404; response.Close(); return; }
+        response.ContentType = Path.GetExtension(file).ToLowerInvariant() switch
+        {
+            ".html" => "text/html; charset=utf-8",
+            ".xap" => "application/x-silverlight-app",
+            _ => "application/octet-stream",
+        };
+        var bytes = File.ReadAllBytes(file);
+        response.ContentLength64 = bytes.Length;
+        response.OutputStream.Write(bytes);
+        response.Close();
+    }
+
     private const string AccessPolicy =
         "<?xml version=\"1.0\" encoding=\"utf-8\"?><access-policy><cross-domain-access><policy>" +
         "<allow-from http-request-headers=\"*\" http-methods=\"*\"><domain uri=\"*\"/></allow-from>" +
@@ -153,9 +173,11 @@ public class Server : IDisposable
     {
         var user = Settings.Users.FirstOrDefault(u => string.Equals(u.Login, q["login"], StringComparison.OrdinalIgnoreCase)
                                                       && u.Type == q["usertype"]);
-        // Internal users send the MD5 of the password; Active Directory users its Base64.
+        // Internal users send the MD5 of the password, or nothing for an empty one; Active Directory
+        // users its Base64.
         bool passwordOk = user != null && (user.Type == "ActiveDirectory"
             ? q["password"] == Convert.ToBase64String(Encoding.UTF8.GetBytes(user.Password))
+            : string.IsNullOrEmpty(q["password"]) ? user.Password.Length == 0
             : string.Equals(q["password"], Md5Hex(user.Password), StringComparison.OrdinalIgnoreCase));
         if (!passwordOk) return Status("IncorrectLogin");
         if (!user.MobileAccess) return Status("MobileAccessDenied");
@@ -206,10 +228,11 @@ public class Server : IDisposable
     {
         DateTime from = ParseTime(q["from"]), to = ParseTime(q["to"]);
         var spans = RecordedSpans(channel);
+        // Each span that overlaps the range comes whole, under its own Id: the timeline keeps the
+        // first fragment it gets of an Id.
         return new XElement("Fragments", spans.Select((s, i) => (s, i)).Where(x => x.s.To > from && x.s.From < to)
             .Select(x => new XElement("Fragment", new XAttribute("Id", x.i),
-                new XAttribute("From", (x.s.From > from ? x.s.From : from).Ticks),
-                new XAttribute("To", (x.s.To < to ? x.s.To : to).Ticks))));
+                new XAttribute("From", x.s.From.Ticks), new XAttribute("To", x.s.To.Ticks))));
     }
 
     private static void WriteRecord(Stream output, byte kind, DateTime time, byte[] payload) =>

@@ -21,14 +21,17 @@ public class ArchiveTests : LoggedInTests
     }
 
     [Fact]
-    public void FragmentsOfARangeAreClippedToIt()
+    public void FragmentsOverlappingARangeComeWhole()
     {
         // Entrance is recorded from -180 to -120 and from -60 to 0 minutes.
         Assert.Empty(Fragments(TestServer.Entrance, At(-200), At(-190)));
+        Assert.Empty(Fragments(TestServer.Entrance, At(-110), At(-70)));
         var one = Assert.Single(Fragments(TestServer.Entrance, At(-170), At(-100)));
-        Assert.Equal((At(-170), At(-120)), (one.FromTime, one.ToTime));
+        Assert.Equal((At(-180), At(-120)), (one.FromTime, one.ToTime));
         var two = Fragments(TestServer.Entrance, At(-190).ToLocalTime(), At(-30));
-        Assert.Equal(new[] { (At(-180), At(-120)), (At(-60), At(-30)) }, two.Select(f => (f.FromTime, f.ToTime)));
+        Assert.Equal(new[] { (At(-180), At(-120)), (At(-60), At(0)) }, two.Select(f => (f.FromTime, f.ToTime)));
+        // The same span keeps its Id from window to window; the timeline merges by it.
+        Assert.Equal(one.Id, two[0].Id);
         Assert.NotEqual(two[0].Id, two[1].Id);
         Assert.Equal(DateTimeKind.Utc, two[0].FromTime.Kind);
         Assert.Empty(Fragments(TestServer.Hall, At(-600), At(0)));

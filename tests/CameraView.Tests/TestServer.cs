@@ -56,7 +56,8 @@ public sealed class TestServer : IDisposable
 
     public BrirarelManager LogInRoot()
     {
-        var (mgr, result) = LogIn("root", Md5Hash(""));
+        // root has an empty password: Login.DoLogin sends an empty field for an empty password box.
+        var (mgr, result) = LogIn("root", "");
         Assert.Equal(ConfigLoadedEventArgs.StatusResult.Ok, result);
         return mgr;
     }
