@@ -28,6 +28,7 @@ namespace BrirarelLib
             public readonly FrameBuffer Buffer = new FrameBuffer();
             // Archive screens only.
             public bool IsArchive;
+            public DateTime ArchiveFrom;
             public string ArchiveQuery;
             public FrameStream ArchiveStream;
         }
@@ -65,8 +66,8 @@ namespace BrirarelLib
             Attach(screenId, new Screen
                 {
                     VideoQueue = videoQueue, Width = width, Height = height, FullQuality = fullQuality, FrameRate = frameRate,
-                    IsArchive = true,
-                    ArchiveQuery = "from=" + StreamProtocol.FormatTime(startTime) + "&speed=" + speed.ToString(ci)
+                    IsArchive = true, ArchiveFrom = startTime,
+                    ArchiveQuery = "&speed=" + speed.ToString(ci)
                                    + "&forward=" + (isForward ? 1 : 0) + "&oneframe=" + (oneFrameOnly ? 1 : 0)
                 });
         }
@@ -115,11 +116,13 @@ namespace BrirarelLib
         }
 
         /// <summary>
-        /// The live stream is asked for anew on the next update, with what the channel wants then.
+        /// The channel's streams are asked for anew at the next update, a moment later, with what
+        /// the channel wants then (sound on or off); archive streams go on from their last frame.
         /// </summary>
         public void ChangeId()
         {
             lock (_screens) _idChanged = true;
+            _manager.UpdateCamerasWithDelay();
         }
 
         public FrameBuffer GetBuffer(Guid screenId)
@@ -144,12 +147,19 @@ namespace BrirarelLib
         {
             lock (_screens)
             {
-                foreach (var pair in _screens.Where(p => p.Value.IsArchive && p.Value.ArchiveStream == null))
+                foreach (var pair in _screens.Where(p => p.Value.IsArchive && (p.Value.ArchiveStream == null || _idChanged)))
                 {
                     var screen = pair.Value;
-                    screen.ArchiveStream = StartStream(StreamProtocol.ArchivePath, screen.ArchiveQuery + "&width=" + screen.Width
-                        + "&height=" + screen.Height + "&sound=" + (_soundQueues.ContainsKey(pair.Key) ? 1 : 0));
+                    // A running stream asked for anew goes on from the last frame it gave.
+                    if (screen.ArchiveStream != null && screen.LastTimeStamp != DateTime.MinValue)
+                        screen.ArchiveFrom = screen.LastTimeStamp;
+                    StopArchiveStream(pair.Key);
+                    screen.ArchiveStream = StartStream(StreamProtocol.ArchivePath, "from=" + StreamProtocol.FormatTime(screen.ArchiveFrom)
+                        + screen.ArchiveQuery + "&width=" + screen.Width + "&height=" + screen.Height
+                        + "&sound=" + (_soundQueues.ContainsKey(pair.Key) ? 1 : 0));
                 }
+                bool idChanged = _idChanged;
+                _idChanged = false;
 
                 var live = _screens.Where(p => !p.Value.IsArchive).ToList();
                 if (live.Count == 0)
@@ -161,9 +171,8 @@ namespace BrirarelLib
                                + "&fps=" + (live.Any(p => p.Value.FullQuality) ? 0 : live.Max(p => p.Value.FrameRate))
                                + "&codec=" + (_description != null && _description.RequestH264() ? "h264" : "mjpeg")
                                + "&sound=" + (live.Any(p => _soundQueues.ContainsKey(p.Key)) ? 1 : 0);
-                if (_liveStream != null && _liveStream.Query == query && !_idChanged) return;
+                if (_liveStream != null && _liveStream.Query == query && !idChanged) return;
                 StopLiveStream();
-                _idChanged = false;
                 _liveStream = StartStream(StreamProtocol.VideoPath, query);
             }
         }

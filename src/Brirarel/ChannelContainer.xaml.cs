@@ -730,6 +730,15 @@ namespace CameraView.Brirarel
         }
 
         /// <summary>
+        /// Starts the displayer's sound player, for a new displayer whose queue is attached with
+        /// sound already on.
+        /// </summary>
+        public void PlaySound()
+        {
+            _frameDisplayer.SwitchSound(true);
+        }
+
+        /// <summary>
         /// Unlike RequestArchive, this leaves ArchiveStopped and OneFrameOnlyRequested alone.
         /// Callers set those flags themselves before calling it.
         /// </summary>

@@ -178,6 +178,7 @@ namespace CameraView.Brirarel
                 if (ApplicationState.IsSoundOn && channelContainer.Description.IsSoundOn)
                 {
                     fc.AttachSoundQueue(channelContainer.Id, channelContainer.GetSoundQueue());
+                    channelContainer.PlaySound();
                 }
             }
 
@@ -452,6 +453,7 @@ namespace CameraView.Brirarel
                 if (ApplicationState.IsSoundOn && cc.Description.IsSoundOn)
                 {
                     fc.AttachSoundQueue(cc.Id, cc.GetSoundQueue());
+                    cc.PlaySound();
                 }
             }
         }

@@ -1,3 +1,4 @@
+using BrirarelLib;
 using BrirarelLib.BrirarelManagerFiles;
 using BrirarelLib.ConfigObjects;
 using BrirarelLib.PTZ;
@@ -64,29 +65,62 @@ public class PtzAndSoundTests : LoggedInTests
         Assert.False(_server.Server.Ptz.ContainsKey(TestServer.Entrance));
     }
 
-    [Fact]
-    public void SoundReachesTheAttachedQueueUntilDetached()
+    /// <summary>What ChannelContainer.SwitchSound asks of the library: the queue, then ChangeId.</summary>
+    private static void SwitchSound(FrameChannel fc, Guid screen, FrameQueue<SoundFrameInfo> sound)
     {
-        // As ChannelContainerManager.StartCamera does for a full screen view with sound on.
+        if (sound != null) fc.AttachSoundQueue(screen, sound);
+        else fc.DetachSoundQueue(screen);
+        fc.ChangeId();
+    }
+
+    [Fact]
+    public void SwitchingSoundOnAndOffBringsAndEndsSoundLive()
+    {
+        // A full screen view, as ChannelContainerManager.StartCamera attaches it with sound off.
         var screen = Guid.NewGuid();
         var fc = _mgr.GetFrameChannel(TestServer.Entrance);
+        var video = new VideoSoundQueue();
         var sound = new FrameQueue<SoundFrameInfo>(100);
-        fc.AttachVideoQueue(screen, new VideoSoundQueue(), new FrameQueue<string>(10), 640, 480, true, 10);
-        fc.AttachSoundQueue(screen, sound);
+        fc.AttachVideoQueue(screen, video, new FrameQueue<string>(10), 640, 480, true, 10);
         _mgr.UpdateCamerasWithDelay();
+        TestServer.WaitUntil(() => video.Count > 0);
+
+        SwitchSound(fc, screen, sound);
         TestServer.WaitUntil(() => sound.Count >= 3);
         var frame = sound.Dequeue();
         Assert.True(frame.Frame.Length > 0 && frame.Frame.Length % 2 == 0);
         Assert.Contains(Enumerable.Range(0, frame.Frame.Length / 2), i => BitConverter.ToInt16(frame.Frame, i * 2) > 1000);
 
-        // As ChannelContainer.SwitchSound turns it off.
-        fc.DetachSoundQueue(screen);
-        fc.ChangeId();
-        _mgr.UpdateCamerasWithDelay();
+        SwitchSound(fc, screen, null);
         Thread.Sleep(200);
         sound.Clear();
         Thread.Sleep(300);
         Assert.Equal(0, sound.Count);
+        TestServer.WaitUntil(() => _server.Server.LiveRequests.GetValueOrDefault(TestServer.Entrance) == 3);
+    }
+
+    [Fact]
+    public void SwitchingSoundInTheArchiveGoesOnFromTheLastFrame()
+    {
+        // As ChannelContainerManager.StartArchive attaches a screen with sound off.
+        var screen = Guid.NewGuid();
+        var fc = _mgr.GetFrameChannel(TestServer.Entrance);
+        // Room for every frame of the run.
+        var video = new FrameQueue<FrameInfo>(1000);
+        var sound = new FrameQueue<SoundFrameInfo>(100);
+        var start = _server.Server.StartTime.AddMinutes(-150);
+        fc.AttachVideoArchiveQueue(screen, video, start, 1, true, false, 640, 480, false, 0);
+        _mgr.UpdateCamerasWithDelay();
+        TestServer.WaitUntil(() => video.Count >= 10);
+
+        SwitchSound(fc, screen, sound);
+        TestServer.WaitUntil(() => sound.Count >= 3);
+        var times = TestServer.Drain(video).Select(f => f.TimeStamp).ToList();
+        Assert.Equal(start, times[0]);
+        Assert.True(times.Count > 15, "playback did not go on");
+        // The restarted stream begins at the last frame it gave: no step back.
+        Assert.All(times.Zip(times.Skip(1)), p => Assert.True(p.Second >= p.First));
+        Assert.True(sound.Dequeue().TimeStamp > start);
     }
 
     [Fact]
