@@ -316,6 +316,7 @@ namespace CameraView.Brirarel
                 gridchannels[i] = selectedChannels[i];
             }
 
+            ApplicationState.Grid1Config.GridType = gridType;
             LoadGrid(gridType, gridchannels);
         }
     }
