@@ -66,8 +66,9 @@ namespace CameraView.Controls
 
         private void LayoutRoot_OnMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            if (!CanDraw || _firstPoint.X < 1 || _firstPoint.Y < 1)
+            if (!CanDraw || !_isMoseLeftButtonDown || _firstPoint.X < 1 || _firstPoint.Y < 1)
                 return;
+            OnRectangleDrawn(new RectangleSrawnEventArgs { P1 = _firstPoint, P2 = e.GetPosition(LayoutRoot) });
             DeleteRec();
         }
 
@@ -79,10 +80,14 @@ namespace CameraView.Controls
             var dx = pos.X - _firstPoint.X;
             var dy = pos.Y - _firstPoint.Y;
             // Width and Height cannot be negative. When the pointer is left of or above the start,
-            // the left or top edge moves to the pointer and the size uses the absolute difference.
+            // the left or top edge moves to the pointer and the size uses the absolute difference;
+            // otherwise that edge stays at the start.
             // Example: start (50,40), pointer (20,60) gives left 20, width 30, top 40, height 20.
             if (dx > 0)
+            {
+                Canvas.SetLeft(_rec, _firstPoint.X);
                 _rec.Width = dx;
+            }
             else
             {
                 Canvas.SetLeft(_rec, pos.X);
@@ -90,7 +95,10 @@ namespace CameraView.Controls
             }
 
             if (dy > 0)
+            {
+                Canvas.SetTop(_rec, _firstPoint.Y);
                 _rec.Height = dy;
+            }
             else
             {
                 Canvas.SetTop(_rec, pos.Y);
@@ -100,6 +108,7 @@ namespace CameraView.Controls
 
         private void DeleteRec()
         {
+            _isMoseLeftButtonDown = false;
             if (_rec == null)
                 return;
             _rec.Visibility = Visibility.Collapsed;

@@ -75,7 +75,7 @@ namespace CameraView.Controls
         private void SendRequest(IAsyncResult result)
         {
             var state = (RequestState)result.AsyncState;
-            String data = string.Format("{{ password: {0}}}", state.Password);
+            String data = string.Format("{{ \"password\": \"{0}\"}}", state.Password.Replace("\\", "\\\\").Replace("\"", "\\\""));
 
             using (StreamWriter sw = new StreamWriter(state.Request.EndGetRequestStream(result)))
                 sw.Write(data);
@@ -86,7 +86,16 @@ namespace CameraView.Controls
         private void GetResponse(IAsyncResult result)
         {
             var requestState = (RequestState)result.AsyncState;
-            using (Stream content = requestState.Request.EndGetResponse(result).GetResponseStream())
+            WebResponse response;
+            try
+            { response = requestState.Request.EndGetResponse(result); }
+            catch (Exception exception)
+            {
+                SLogger.LogException(exception);
+                ShowError(Localization.Localization.PasswordChangeFailed);
+                return;
+            }
+            using (Stream content = response.GetResponseStream())
             {
                 using (StreamReader reader = new StreamReader(content))
                 {
@@ -114,7 +123,9 @@ namespace CameraView.Controls
             var domainToConnect = HtmlPage.Document.DocumentUri.Host;
             var portToConnect = HtmlPage.Document.DocumentUri.Port.ToString(CultureInfo.InvariantCulture);
 
-            if (HtmlPage.Document.QueryString.ContainsKey("server"))
+            // A page served from a host talks to that host alone; only a page opened from a local
+            // folder takes the server from the query string.
+            if (HtmlPage.Document.QueryString.ContainsKey("server") && HtmlPage.Document.DocumentUri.IsFile)
                 domainToConnect = HtmlPage.Document.QueryString["server"];
 
             if (HtmlPage.Document.QueryString.ContainsKey("port"))

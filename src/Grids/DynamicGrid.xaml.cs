@@ -253,9 +253,9 @@ namespace CameraView.Grids
                     childControl.Center =
                         new Point(
                             LayoutRoot.ActualWidth / columnCount * firstColumn +
-                            LayoutRoot.ActualWidth / columnCount * 0.5,
+                            LayoutRoot.ActualWidth / columnCount * firstColumnSpan * 0.5,
                             LayoutRoot.ActualHeight / rowCount * firstRow +
-                            LayoutRoot.ActualHeight / rowCount * 0.5);
+                            LayoutRoot.ActualHeight / rowCount * firstRowSpan * 0.5);
                     childControl.Corner1 =
                         new Point(
                             LayoutRoot.ActualWidth / columnCount * firstColumn,

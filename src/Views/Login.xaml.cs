@@ -89,7 +89,9 @@ namespace CameraView.Views
             if (!HtmlPage.Document.DocumentUri.AbsolutePath.ToLower(CultureInfo.InvariantCulture).Contains("/web/"))
                 port = "8080";
 
-            if (HtmlPage.Document.QueryString.ContainsKey("server"))
+            // A page served from a host logs in to that host alone; only a page opened from a
+            // local folder takes the server from the query string.
+            if (HtmlPage.Document.QueryString.ContainsKey("server") && HtmlPage.Document.DocumentUri.IsFile)
                 host = HtmlPage.Document.QueryString["server"];
             if (HtmlPage.Document.QueryString.ContainsKey("port"))
                 port = HtmlPage.Document.QueryString["port"];
@@ -175,7 +177,7 @@ namespace CameraView.Views
         {
             foreach (var cook in HtmlPage.Document.Cookies.Split(';'))
             {
-                var kv = cook.Split('=');
+                var kv = cook.Trim().Split(new[] {'='}, 2);
                 if (kv.Length == 2 && kv[0] == "RelayState")
                     return kv[1];
             }

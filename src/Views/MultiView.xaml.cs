@@ -35,7 +35,7 @@ namespace CameraView.Views
 
         protected override void OnNavigatedFrom(NavigationEventArgs e)
         {
-            if(ApplicationState.Brirarel == null)
+            if(ApplicationState.Brirarel == null && !(e.Content is Login))
             {
                 var uri = new Uri("/Login", UriKind.Relative);
                 NavigationService.Navigate(uri);

@@ -9,7 +9,7 @@ using System.Globalization;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
-using System.Text.RegularExpressions;
+using System.Text.Json;
 using System.Xml.Linq;
 using BrirarelLib;
 
@@ -214,11 +214,13 @@ public class Server : IDisposable
     private void ChangePassword(HttpListenerRequest request, HttpListenerResponse response)
     {
         string body = new StreamReader(request.InputStream).ReadToEnd();
-        var match = Regex.Match(body, @"password:\s*(.*?)\s*}");
+        string newPassword = null;
+        try { newPassword = JsonDocument.Parse(body).RootElement.GetProperty("password").GetString(); }
+        catch (Exception e) when (e is JsonException or KeyNotFoundException or InvalidOperationException) { }
         var q = request.QueryString;
         var user = Settings.Users.FirstOrDefault(u => u.Login == q["login"] + "@" + q["domain"]);
-        bool ok = match.Success && user != null && string.Equals(q["password"], Md5Hex(user.Password), StringComparison.OrdinalIgnoreCase);
-        if (ok) user.Password = match.Groups[1].Value;
+        bool ok = newPassword != null && user != null && string.Equals(q["password"], Md5Hex(user.Password), StringComparison.OrdinalIgnoreCase);
+        if (ok) user.Password = newPassword;
         Answer(response, "{\"isSuccess\":" + (ok ? "true" : "false") + "}", "application/json");
     }
 

@@ -117,7 +117,7 @@ public class LogInTests : IDisposable
             $"http://127.0.0.1:{_server.Port}/cloud/json/user?login={login}&domain={domain}&password={TestServer.Md5Hash(oldPassword)}");
         request.Method = "PUT";
         using (var writer = new StreamWriter(request.GetRequestStream()))
-            writer.Write(string.Format("{{ password: {0}}}", newPassword));
+            writer.Write(string.Format("{{ \"password\": \"{0}\"}}", newPassword.Replace("\\", "\\\\").Replace("\"", "\\\"")));
         using var reader = new StreamReader(request.GetResponse().GetResponseStream());
         return reader.ReadToEnd();
     }
@@ -131,5 +131,10 @@ public class LogInTests : IDisposable
         Assert.Contains("\"isSuccess\":true", ChangePassword("admin", "cloud", "cloud", "new1"));
         Assert.Equal(Status.IncorrectLogin, _server.LogIn("admin@cloud", TestServer.Md5Hash("cloud")).Result);
         Assert.Equal(Status.Ok, _server.LogIn("admin@cloud", TestServer.Md5Hash("new1")).Result);
+
+        // Quotes, braces, commas and backslashes reach the server as typed.
+        const string odd = "n\"e}w,\\2";
+        Assert.Contains("\"isSuccess\":true", ChangePassword("admin", "cloud", "new1", odd));
+        Assert.Equal(Status.Ok, _server.LogIn("admin@cloud", TestServer.Md5Hash(odd)).Result);
     }
 }

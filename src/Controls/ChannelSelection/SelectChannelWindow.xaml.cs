@@ -140,12 +140,16 @@ namespace CameraView.Controls.ChannelSelection
             foreach (var xmlSecObjectInfo in secObject.ChildSecObjects)
             {
                 var childItem = new TreeViewItem();
+                // The site is in the tree before its rows are added, so a preselected channel
+                // deeper down can reveal every site above it; a site that adds nothing leaves again.
+                item.Items.Add(childItem);
                 if (AddTreeViewItem(xmlSecObjectInfo, childItem))
                 {
                     childItem.KeyDown += secObjectItem_KeyDown;
-                    item.Items.Add(childItem);
                     added = true;
                 }
+                else
+                    item.Items.Remove(childItem);
             }
             foreach (var guid in secObject.ChildChannels)
             {
@@ -162,11 +166,12 @@ namespace CameraView.Controls.ChannelSelection
                 // created for them is discarded.
                 if (channel != null)
                 {
-                    // The row is added to the tree before the header is set, so selecting it can
-                    // find its parents when the selected channel is being revealed.
+                    // The row is added to the tree and the map before the header is set, so
+                    // selecting it can find its parents and start the preview when the selected
+                    // channel is being revealed.
                     item.Items.Add(childItem);
-                    SetChannelChildItem(channel, childItem);
                     _tvItemToGuid[childItem] = channel;
+                    SetChannelChildItem(channel, childItem);
                     added = true;
                 }
             }

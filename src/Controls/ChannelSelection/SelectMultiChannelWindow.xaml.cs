@@ -161,10 +161,10 @@ namespace CameraView.Controls.ChannelSelection {
 			foreach(var xmlSecObjectInfo in senderObject.SecObject.GetChildSecObjects()) {
 				var secObjectCb = _secObjectsCbList.FirstOrDefault(cb => cb.SecObject.Id == xmlSecObjectInfo.Id);
 
-				// A subgroup with no checkbox ends the whole handler, so the parent refresh below
-				// does not run either.
+				// A subgroup with no checkbox is passed over; the others and the parent refresh
+				// below still run.
 				if(secObjectCb == null) {
-					return;
+					continue;
 				}
 
 				SetCheBoxState(secObjectCb, secObjectChBox_CheckedChanged, senderObject.IsChecked);

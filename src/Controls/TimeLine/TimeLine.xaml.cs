@@ -140,12 +140,13 @@ namespace CameraView.Controls.TimeLine
         {
             PointerGrid.Visibility = Visibility.Collapsed;
             _mouseDown = false;
+            _dragging = false;
         }
 
         private void DrawingPanel_OnMouseMove(object sender, MouseEventArgs e)
         {
-            // Once dragging starts it carries on until button-up, even if _mouseDown was cleared
-            // when capture or the pointer was lost.
+            // Once dragging starts it carries on until button-up or lost capture, even if
+            // _mouseDown was cleared when the pointer left the panel.
             if (_mouseDown || _dragging)
             {
                 MoveTimeLine(e);
@@ -496,7 +497,7 @@ namespace CameraView.Controls.TimeLine
 
             CurrentTime.Visibility = Visibility.Visible;
 
-            var markerPosition = GetDatePos(currentTime.Value);
+            var markerPosition = GetDatePos(_currentTime.Value);
             // A marker scrolled out of view is hidden but still positioned, so it shows again when
             // a drag brings it back into range.
             if (markerPosition < 1)
