@@ -152,9 +152,12 @@ namespace CameraView.Brirarel
 
         private void RootVisualOnMouseLeftButtonDown(object sender, MouseButtonEventArgs mouseButtonEventArgs)
         {
-            // Clicks anywhere close the volume popup, except when the sender has the same type as
-            // the sound panel.
-            if (sender.GetType() != ActionsPanelSwitchSound.GetType())
+            // Clicks anywhere close the volume popup, except those on the sound panel or its
+            // popup.
+            var element = mouseButtonEventArgs.OriginalSource as DependencyObject;
+            while (element != null && element != ActionsPanelSwitchSound)
+                element = VisualTreeHelper.GetParent(element) ?? (element is FrameworkElement ? ((FrameworkElement)element).Parent : null);
+            if (element == null)
             {
                 ActionsPanelSwitchSound.SoundSliderPopUp.IsOpen = false;
             }
@@ -388,7 +391,7 @@ namespace CameraView.Brirarel
 
             selectChannelWnd.Closed -= selectChannelWnd_Closed;
 
-            if (selectChannelWnd.DialogResult != true || Id == selectChannelWnd.SelectedChannelId)
+            if (selectChannelWnd.DialogResult != true || (Description != null && Description.Id == selectChannelWnd.SelectedChannelId))
                 return;
 
             if (ChangeChannelRequested != null)
@@ -859,9 +862,9 @@ namespace CameraView.Brirarel
             {
                 return;
             }
-            // Trim strips invalid path characters only at the ends of the name. The time uses
+            // Characters a file name cannot hold are removed from the channel name. The time uses
             // "hh", a 12-hour clock.
-            saveFileDialog.DefaultFileName = _channelName.Trim(Path.GetInvalidPathChars()).Trim() + " " + _lastTimeStamp.ToLocalTime().ToString("yyyy_MM_dd hh.mm.ss.fff") + ".jpg";
+            saveFileDialog.DefaultFileName = string.Concat(_channelName.Split('\\', '/', ':', '*', '?', '"', '<', '>', '|')).Trim() + " " + _lastTimeStamp.ToLocalTime().ToString("yyyy_MM_dd hh.mm.ss.fff") + ".jpg";
             try
             {
                 // Silverlight shows a save dialog only from a user-initiated event, so this method

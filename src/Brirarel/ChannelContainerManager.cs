@@ -510,11 +510,12 @@ namespace CameraView.Brirarel
             // New camera is selected
             ChannelDescription chd =
                 _brirarel.ServerConfig.AvailableChannels.FirstOrDefault(c => c.Id == args.ChannelId);
+            // An id no longer among the available channels leaves the screen as it is.
+            if (chd == null)
+                return;
 
             ChangeChannel(channelContainer, chd);
             
-            // Throws if the id is not among the available channels, since ChangeChannel then
-            // leaves Description null.
             ApplicationState.Grid1Config.GridsChannels[ApplicationState.Grid1Config.GridType][number] = channelContainer.Description.Id;
             ApplicationState.SaveGridConfig();
             _brirarel.UpdateCameras();

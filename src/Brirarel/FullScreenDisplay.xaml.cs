@@ -86,6 +86,8 @@ namespace CameraView.Brirarel
 		public void StartVideo(ChannelContainer camera)
 		{
 			CommonStart(camera);
+			if (ApplicationState.Brirarel == null)
+				return;
 			_camerasManager.AddCamera(ChannelContainer);
 			ChannelContainer.EnableFullScreenView();
 

@@ -357,7 +357,8 @@ namespace CameraView.Brirarel
                 DebugInfo.Text =
                     "H264 resolution:\n" + _videoWidth + "x" + _videoHeight + "\n too big - requesting MJPEG";
 
-                StreamNotSupported(this, new EventArgs());
+                if (!_cantDecodeH264)
+                    StreamNotSupported(this, new EventArgs());
                 // Once this is set the status timer stops, so StreamNotSupported is raised once
                 // from here.
                 _cantDecodeH264 = true;
@@ -403,7 +404,7 @@ namespace CameraView.Brirarel
 
             // The last JPEG takes precedence over the H.264 size, because it is what stays visible
             // until H.264 starts.
-            if(_lastJpeg != null)
+            if(_lastJpeg != null && !_startedDisplaying)
             {
                 var imgage_ratio = (1.0 * _lastJpeg.PixelWidth) / (1.0 * _lastJpeg.PixelHeight);
                 return StretchFromImageRatio(imgage_ratio);
