@@ -938,7 +938,7 @@ namespace CameraView.Brirarel
 
             // Archive actions are enabled only when archiving is on for the channel and the user
             // is allowed to use it.
-            bool c = _description.IsArchivingEnabled && _description.AllowedArchive;
+            bool archiveAllowed = _description.IsArchivingEnabled && _description.AllowedArchive;
             ContextHideMenuItem.Visibility = Visibility.Visible;
             ContextHideSeparator.Visibility = Visibility.Visible;
             ContextFullScreenMenuItem.Visibility = Visibility.Visible;
@@ -947,13 +947,13 @@ namespace CameraView.Brirarel
             ContextSelectChannelSeparator.Visibility = Visibility.Visible;
             ContextScreenshotMenuItem.Visibility = Visibility.Visible;
 
-            ContextArchiveFullScreenMenuItem.IsEnabled = c;
-            VisualStateManager.GoToState(ContextArchiveFullScreenMenuItem, c ? "Normal" : "Disabled", true);
+            ContextArchiveFullScreenMenuItem.IsEnabled = archiveAllowed;
+            VisualStateManager.GoToState(ContextArchiveFullScreenMenuItem, archiveAllowed ? "Normal" : "Disabled", true);
 
             ContextSoundMenuItem.Visibility = Visibility.Collapsed;
 
             // Replaces the unconditional Visible set above with the archive permission.
-            ActionsPanelArchive.Visibility = c ? Visibility.Visible : Visibility.Collapsed;
+            ActionsPanelArchive.Visibility = archiveAllowed ? Visibility.Visible : Visibility.Collapsed;
             ActionsPanelSwitchSound.Visibility = Visibility.Collapsed;
         }
 
@@ -1050,8 +1050,8 @@ namespace CameraView.Brirarel
             // ones.
             ArchiveTimeLine.Clear();
 
-            bool c = _description.IsArchivingEnabled && _description.AllowedArchive;
-            ActionsPanelArchive.Visibility = c ? Visibility.Visible : Visibility.Collapsed;
+            bool archiveAllowed = _description.IsArchivingEnabled && _description.AllowedArchive;
+            ActionsPanelArchive.Visibility = archiveAllowed ? Visibility.Visible : Visibility.Collapsed;
 
             // A null PTZ right counts as no right.
             bool isPtzOn = Description.IsPtzOn && ApplicationState.Brirarel.ServerConfig.UserGroup.CanPTZ.GetValueOrDefault();
@@ -1084,7 +1084,7 @@ namespace CameraView.Brirarel
             ContextWatchFullScreenMenuItem.Visibility = Visibility.Collapsed;
             ContextScreenshotMenuItem.Visibility = Visibility.Visible;
 
-            if (c)
+            if (archiveAllowed)
             {
                 ContextArchiveFullScreenMenuItem.IsEnabled = true;
                 VisualStateManager.GoToState(ContextArchiveFullScreenMenuItem, "Normal", true);

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
 using CameraView.Grids;
-using CameraView.Brirarel;
 using BrirarelLib;
 using BrirarelLib.ConfigObjects;
 using BrirarelLib.BrirarelManagerFiles;
@@ -233,14 +232,14 @@ namespace CameraView.Brirarel
                 return 0;
             try
             {
-                var width = uc;
-                while (width.ActualWidth < 1)
+                var element = uc;
+                while (element.ActualWidth < 1)
                 {
-                    width = width.Parent as FrameworkElement;
-                    if (width == null)
+                    element = element.Parent as FrameworkElement;
+                    if (element == null)
                         return 0;
                 }
-                return (int)width.ActualWidth;
+                return (int)element.ActualWidth;
             }
             catch (Exception e)
             {
@@ -255,15 +254,15 @@ namespace CameraView.Brirarel
                 return 0;
             try
             {
-                var height = uc;
-                while (height.ActualHeight < 1)
+                var element = uc;
+                while (element.ActualHeight < 1)
                 {
-                    height = height.Parent as FrameworkElement;
+                    element = element.Parent as FrameworkElement;
 
-                    if (height == null)
+                    if (element == null)
                         return 0;
                 }
-                return (int)height.ActualHeight;
+                return (int)element.ActualHeight;
             }
             catch (Exception e)
             {

@@ -140,8 +140,8 @@ namespace CameraView.Brirarel
             // old camera.
             if (ApplicationState.Brirarel == null)
             {
-                var os = new Uri("/Login", UriKind.Relative);
-                ApplicationState.NavigationService.Navigate(os);
+                var uri = new Uri("/Login", UriKind.Relative);
+                ApplicationState.NavigationService.Navigate(uri);
                 return;
             }
 
@@ -162,14 +162,13 @@ namespace CameraView.Brirarel
 
 		private void Stop()
 		{
-            BrirarelManager manager = ApplicationState.Brirarel;
             // A screen with no camera has no stream or timers to stop, but closing is still
             // reported.
             if (ChannelContainer.Description != null)
             {
                 ChannelContainer.ArchiveTimeLine.Clear();
                 StopCamera(ChannelContainer);
-                manager.UpdateCameras();
+                ApplicationState.Brirarel.UpdateCameras();
                 _camerasManager.ClearAndStopTimers();
             }
 

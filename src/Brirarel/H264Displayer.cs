@@ -436,9 +436,9 @@ namespace CameraView.Brirarel
         /// <summary>
         /// The low five bits of a NAL header byte give the unit type.
         /// </summary>
-        protected int GetNaLuType(byte[] bytes5, int offset)
+        protected int GetNaLuType(byte[] bytes, int offset)
         {
-            return bytes5[offset] & 0x1F;
+            return bytes[offset] & 0x1F;
         }
 
         public void Dispose()
