@@ -80,8 +80,7 @@ namespace CameraView.Controls
 
         public void AllowChangeTime()
         {
-            var res = Resources["TimeUpDownBlack"] as Style;
-            TpTimePicker.TimeUpDownStyle = res;
+            TpTimePicker.TimeUpDownStyle = Resources["TimeUpDownBlack"] as Style;
         }
 
         private void ArchiveLbSpeeds_OnSelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -60,8 +60,7 @@ namespace CameraView.Controls
             var lang = CbLanguages.SelectedItem as Language;
             if (lang == null)
                 return;
-            var str = lang.ShortName;
-            var uri = new Uri("index.html?lang=" + str, UriKind.Relative);
+            var uri = new Uri("index.html?lang=" + lang.ShortName, UriKind.Relative);
             HtmlPage.Window.Navigate(uri);
         }
 

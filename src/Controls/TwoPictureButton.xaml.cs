@@ -11,7 +11,7 @@ namespace CameraView.Controls
     public partial class TwoPictureButton : INotifyPropertyChanged
     {
         private bool _isMouseOver;
-        private ImageSource _aimageSource;
+        private ImageSource _hoverImageSource;
         private ImageSource _imageSource;
         private Uri _imageUri;
         public static readonly DependencyProperty ToolTipProperty;
@@ -41,15 +41,15 @@ namespace CameraView.Controls
                 _imageUri = value;
                 _imageSource = new BitmapImage(_imageUri);
                 string imageUrl = _imageUri.ToString();
-                Uri infoUri = new Uri(imageUrl.Substring(0, imageUrl.Length - 4) + "_a." +
-                                      imageUrl.Substring(imageUrl.Length - 3, 3), UriKind.Relative);
-                _aimageSource = new BitmapImage(infoUri);
+                Uri hoverUri = new Uri(imageUrl.Substring(0, imageUrl.Length - 4) + "_a." +
+                                       imageUrl.Substring(imageUrl.Length - 3, 3), UriKind.Relative);
+                _hoverImageSource = new BitmapImage(hoverUri);
                 OnPropertyChanged("ImageSource");
                 // The image matching the current hover state is shown, so a change made while the
                 // pointer is over the button appears as the hover image.
                 if (_isMouseOver)
                 {
-                    Img.Source = _aimageSource;
+                    Img.Source = _hoverImageSource;
                 }
                 else
                 {
@@ -82,7 +82,7 @@ namespace CameraView.Controls
         private void LayoutRoot_MouseEnter(object sender, MouseEventArgs e)
         {
             _isMouseOver = true;
-            Img.Source = _aimageSource;
+            Img.Source = _hoverImageSource;
         }
 
         private void LayoutRoot_MouseLeave(object sender, MouseEventArgs e)

@@ -54,7 +54,7 @@ namespace CameraView.Controls.ChannelSelection
         /// Holds only channel rows, never site rows, so expand-all, collapse-all and search all
         /// work through the channel leaves and reach sites via their parents.
         /// </summary>
-        private readonly Dictionary<TreeViewItem, ChannelDescription> _tvItemToGuid =
+        private readonly Dictionary<TreeViewItem, ChannelDescription> _tvItemToChannel =
             new Dictionary<TreeViewItem, ChannelDescription>();
 
         /// <summary>
@@ -82,7 +82,7 @@ namespace CameraView.Controls.ChannelSelection
 
         protected void CollapseAll()
         {
-            foreach (var treeViewItem in _tvItemToGuid.Keys)
+            foreach (var treeViewItem in _tvItemToChannel.Keys)
             {
                 CollapseTreeItem(treeViewItem);
             }
@@ -95,7 +95,7 @@ namespace CameraView.Controls.ChannelSelection
 
         protected void ExpandAll()
         {
-            foreach (var treeViewItem in _tvItemToGuid.Keys)
+            foreach (var treeViewItem in _tvItemToChannel.Keys)
             {
                 ExpandTreeItem(treeViewItem);
             }
@@ -170,7 +170,7 @@ namespace CameraView.Controls.ChannelSelection
                     // selecting it can find its parents and start the preview when the selected
                     // channel is being revealed.
                     item.Items.Add(childItem);
-                    _tvItemToGuid[childItem] = channel;
+                    _tvItemToChannel[childItem] = channel;
                     SetChannelChildItem(channel, childItem);
                     added = true;
                 }
@@ -258,19 +258,19 @@ namespace CameraView.Controls.ChannelSelection
             // while the window is closing.
             if (DialogResult != null) return;
             var tvItem = sender as TreeViewItem;
-            var macroscopManager = ApplicationState.Brirarel;
-            if (tvItem == null || macroscopManager == null || !_tvItemToGuid.ContainsKey(tvItem)) return;
+            var brirarel = ApplicationState.Brirarel;
+            if (tvItem == null || brirarel == null || !_tvItemToChannel.ContainsKey(tvItem)) return;
             // Detaches the preview from the queue of its old channel before switching, so that
             // channel no longer feeds this container.
             if (CcPreview.Description != null)
-                macroscopManager.GetFrameChannel(CcPreview.Description.Id).FullDetachFromQueue(CcPreview.Id);
+                brirarel.GetFrameChannel(CcPreview.Description.Id).FullDetachFromQueue(CcPreview.Id);
             // The selected id follows the highlighted row, so OK or Enter returns whatever is
             // currently previewed.
-            _selectedChannelId = _tvItemToGuid[tvItem].Id;
-            CcPreview.Description = _tvItemToGuid[tvItem];
+            _selectedChannelId = _tvItemToChannel[tvItem].Id;
+            CcPreview.Description = _tvItemToChannel[tvItem];
             CameraManager.ChangeChannel(CcPreview, CcPreview.Description);
             CcPreview.EnablePreviewView();
-            macroscopManager.UpdateCamerasWithDelay();
+            brirarel.UpdateCamerasWithDelay();
         }
 
         private void OKButton_Click(object sender, RoutedEventArgs e)
@@ -329,7 +329,7 @@ namespace CameraView.Controls.ChannelSelection
             }
             // Matches channel names only, ignoring case; sites stay visible only when they hold a
             // match.
-            var filtredTis = _tvItemToGuid.Where(ti => ti.Value.Name.ToLower().Contains(SearchTextBox.Text.ToLower()));
+            var filtredTis = _tvItemToChannel.Where(ti => ti.Value.Name.ToLower().Contains(SearchTextBox.Text.ToLower()));
             // Everything is hidden first, then matches and their ancestor sites are shown and
             // expanded again.
             foreach (var treeViewItem in itemChildren)

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using Ctrls = System.Windows.Controls;
 using BrirarelLib.PTZ;
 
 namespace CameraView.Controls.PTZ {
@@ -122,7 +121,7 @@ namespace CameraView.Controls.PTZ {
 		/// </summary>
 		private void UIElement_MouseLeave(object sender, MouseEventArgs e) {
 			ptzRequester.Stop();
-			var border = sender as Ctrls.Border;
+			var border = sender as Border;
 
 			if(border == null) {
 				return;
