@@ -95,7 +95,7 @@ namespace CameraView.Grids
             // The 300 ms interval keeps the seconds display within a third of a second of the wall
             // clock.
             timer.Interval = new TimeSpan(0, 0, 0, 0, 300);
-            timer.Tick += new EventHandler(DigitalClockUpdate_Tick);
+            timer.Tick += DigitalClockUpdate_Tick;
             timer.Start();
         }
 

@@ -179,8 +179,8 @@ namespace CameraView.Grids
                   child.Selected = false;        
 
                   
-                  LocalScaleTransform.ScaleX = 1 / (double)(Grid.GetColumnSpan(this) * 1);
-                  LocalScaleTransform.ScaleY = 1 / (double)(Grid.GetRowSpan(this) * 1);
+                  LocalScaleTransform.ScaleX = 1.0 / Grid.GetColumnSpan(this);
+                  LocalScaleTransform.ScaleY = 1.0 / Grid.GetRowSpan(this);
 
                   Opacity = 0.5;
 

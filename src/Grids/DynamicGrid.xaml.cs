@@ -176,8 +176,8 @@ namespace CameraView.Grids
         private void AddChild(UserControl control, int row, int column)
         {
             var child = new DraggableGridItem();
-            child.Moved += new EventHandler(cc_Moved);
-            child.StartDragging += new EventHandler(grid_StartDragging);
+            child.Moved += cc_Moved;
+            child.StartDragging += grid_StartDragging;
             child.AddChild(control);
             LayoutRoot.Children.Add(child);
             foreach (var spanned in _spannedNumbers)

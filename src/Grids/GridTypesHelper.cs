@@ -439,12 +439,12 @@ namespace CameraView.Grids
         /// </summary>
         public static int GetCellWidth(UserControl parent, GridTypes gridType, UserControl uc)
         {
-            return (int)Math.Ceiling((parent).ActualWidth / GetColumns(gridType));
+            return (int)Math.Ceiling(parent.ActualWidth / GetColumns(gridType));
         }
 
         public static int GetCellHeight(UserControl parent, GridTypes gridType, UserControl uc)
         {
-            return (int)Math.Ceiling((parent).ActualHeight / GetRows(gridType));
+            return (int)Math.Ceiling(parent.ActualHeight / GetRows(gridType));
         }
 
     }

@@ -104,7 +104,7 @@ namespace CameraView.Views
             ApplicationState.Brirarel = mgr;
             mgr.ConfigLoadedEvent += mgr_ConfigLoadedEvent;
             var hash = TbPassword.Password.Length > 0 ? Md5Hash(TbPassword.Password) : "";
-            var login1 = login.Length > 0 ? login : TbUsername.Text;
+            var userLogin = login.Length > 0 ? login : TbUsername.Text;
             var orgname = TbOrganizationName.Text;
             var passHash = passwordHash != " " ? passwordHash : hash;
             if (string.IsNullOrEmpty(userType))
@@ -115,7 +115,7 @@ namespace CameraView.Views
                     passHash = HttpUtility.UrlEncode(Convert.ToBase64String(Encoding.UTF8.GetBytes(TbPassword.Password)));
                 
             }
-            mgr.GetConfigAsync(host, port, login1, orgname, passHash, ApplicationState.NetworkId, scheme, userType);
+            mgr.GetConfigAsync(host, port, userLogin, orgname, passHash, ApplicationState.NetworkId, scheme, userType);
         }
         void mgr_ConfigLoadedEvent(object sender, ConfigLoadedEventArgs args)
         {
@@ -186,9 +186,7 @@ namespace CameraView.Views
 
         public static String Md5Hash(String str)
         {
-            var md5 = new McMD5 {ValueAsByte = Encoding.UTF8.GetBytes(str)};
-            var str64 = md5.FingerPrint;
-            return str64;
+            return new McMD5 {ValueAsByte = Encoding.UTF8.GetBytes(str)}.FingerPrint;
         }
 
         private void ChangeLanguage_OnLanguageChanged(object sender, EventArgs e)
